@@ -1,6 +1,3 @@
-using Acid;
-using Acid.Events.Html;
-using Acid.Html;
 using jQueryApi;
 using Nsb.Classes;
 using PnxDollops;

@@ -1,14 +1,14 @@
 using jQueryApi;
 using Nsb;
 using Nsb.Classes;
-using BelriniaDollops;
+using PnxDollops;
 using WelteTix;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Html;
 using System.Runtime.CompilerServices;
-using System.Serialization.Json;
+using System.Serialization;
 using Awaiter;
 
 namespace TelteTix

@@ -7,7 +7,7 @@ namespace TelteTix {
     /// Group variant of the client list: marks itself as a group and adds no columns after the base
     /// ones.
     /// </summary>
-    public class BelriniaGroupList : BelriniaClientList {
+    public class BelriniaGroupList : PnxClientList {
 
         public BelriniaGroupList(jQueryObject el) : base(el) { }
 

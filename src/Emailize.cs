@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Html;
 using Awaiter;
-using Sytenex;
-using Sytenex.Classes;
+using Nsb;
+using Nsb.Classes;
 using jQueryApi;
 
 namespace TelteTix {

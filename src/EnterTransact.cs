@@ -109,12 +109,12 @@ div.PnxPop.EnTx img.Closer {
 <button class='Submit'>submit</button>
 ";
 
-        private readonly PnxClientData _client;
+        private readonly BelriniaClientData _client;
         private readonly jQueryObject _msg;
         private readonly string _trueId;
-        private readonly PnxTransact _tx;
+        private readonly BelriniaTransact _tx;
 
-        public EnterTransact(PnxTransact tx, PnxClientData client)
+        public EnterTransact(BelriniaTransact tx, BelriniaClientData client)
         {
             _tx = tx;
             _client = client;

@@ -1,4 +1,3 @@
-using Acid;
 using Nsb;
 using Nsb.Classes;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using System.Serialization;
-using System.Text.RegularExpressions;
 using System.Diagnostics;
 using Awaiter;
 using jQueryApi;
@@ -44,8 +43,8 @@ table.PnxClientList td.Dim {
     opacity: .45;
 }
 ";
-        protected PnxClients  Clients;
-        protected List<PnxClientData> List;
+        protected BelriniaClients  Clients;
+        protected List<BelriniaClientData> List;
         jQueryObject _body;
         protected jQueryObject Table;
         
@@ -79,7 +78,7 @@ table.PnxClientList td.Dim {
             }
         }
 
-		public PnxClientList Init(PnxClients clients, List<PnxClientData> list)
+		public PnxClientList Init(BelriniaClients clients, List<BelriniaClientData> list)
         {
             Clients = clients;
             List = list;
@@ -138,7 +137,7 @@ table.PnxClientList td.Dim {
                 AddExtraColumns(tr, cd);
 
                 jQuery.FromHtml(@"<td class='Money'/>").AppendTo(tr)
-                    .AddClass(PnxTransact.EmailIndex[cd.email]==null ? "Dim" : "Bright")
+                    .AddClass(BelriniaTransact.EmailIndex[cd.email]==null ? "Dim" : "Bright")
                     .Html(string.Format(@"<img src='{0}' height='13'>", Uri.Join(Dirt.PluginUrl, "images/money.png")))
                     .Attribute("title", "double-click to add transaction")
                     .MouseEnter(AddShowFn(cd.email))
@@ -148,14 +147,14 @@ table.PnxClientList td.Dim {
 			return this;
 		}
 
-        protected virtual void AddExtraColumns(jQueryObject tr, PnxClientData cd)
+        protected virtual void AddExtraColumns(jQueryObject tr, BelriniaClientData cd)
         {
             AddCheckMark(tr, cd, "groups.YesPlayLove.member");
             AddCheckMark(tr, cd, "groups.KidPlayLove.member");
             AddCheckMark(tr, cd, "groups.Test.member");
             AddCheckMark(tr, cd, "groups.Spare.member");
         }
-        protected void AddCheckMark(jQueryObject tr, PnxClientData cd, string field)
+        protected void AddCheckMark(jQueryObject tr, BelriniaClientData cd, string field)
         {
             var ocm = Clients.GetClientBool(cd.email, field);
             // Assumes GetClientBool returns an object whose value is a boolean.

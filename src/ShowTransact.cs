@@ -12,7 +12,7 @@ namespace TelteTix {
     /// </summary>
     public class ShowTransact : Pop{
         private const string ShowTransactCss = @"
-div.BelriniaPop.EnSh {
+div.PnxPop.EnSh {
     display: inline-block;
     width: 380px;
     height: 155px;
@@ -37,7 +37,7 @@ div.BelriniaPop.EnSh {
     filter: progid:DXImageTransform.Microsoft.gradient( startColorstr='#feffe8', endColorstr='#d6dbbf',GradientType=0 ); /* IE6-9 */
     z-index: 10;
 }
-div.BelriniaPop.EnSh div.NsbPopMsg {
+div.PnxPop.EnSh div.NsbPopMsg {
     margin: 5px;
 }
 div.EnSh h4 {
@@ -85,14 +85,14 @@ div.EnSh td.Money {
 div.EnSh td.Money.Red {
     color: #B00;
 }
-div.BelriniaPop.EnSh img.Closer {
+div.PnxPop.EnSh img.Closer {
     position: absolute;
     top: 2px;
     right: 2px;
     width: 12px;
     height: 12px;
 }
-div.BelriniaPopSplash.EnSh {
+div.PnxPopSplash.EnSh {
     background: rgba(128,128,128,.05);
 	-webkit-border-radius: 7px;
 	-moz-border-radius: 7px;
@@ -148,7 +148,7 @@ div.BelriniaPopSplash.EnSh {
             foreach (var item in _tx) {
                 jQuery.FromHtml(string.Format("<tr><td>{0}</td><td>{1}</td><td>{2}</td><td class='Money {4}'>{3}</td></tr>",
                     new Date((int)item.date).Format("d")
-                    ,Belrinia.Categories[item.category]
+                    ,Pnx.Categories[item.category]
                     ,BelriniaTransact.Types[item.type]
                     ,Script.Value(item.amount, 0.0).ToFixed(2)
                     ,item.type == "crdt" ? "Red" : "Black"

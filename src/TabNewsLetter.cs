@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Html;
+using System.Runtime.CompilerServices;
 using Awaiter;
 using jQueryApi;
 using Nsb;

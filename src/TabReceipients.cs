@@ -1,7 +1,3 @@
-using Acid;
-using Acid.Events;
-using Acid.Events.Html;
-using Acid.Html;
 using jQueryApi;
 using Nsb;
 using Nsb.Classes;
@@ -111,7 +107,7 @@ textarea.Receipients.New {
         /// <summary>
         /// Static so every instance works on one client set, loaded once by InitTab.
         /// </summary>
-        public static readonly PnxClients AllClients;
+        public static readonly BelriniaClients AllClients;
         /// <summary>
         /// Each inner tab id maps to itself, so the tab name is also the blob row key.
         /// </summary>
@@ -122,7 +118,7 @@ textarea.Receipients.New {
             "Spare", "Spare");
         readonly Dictionary<string, GroupList> _groups =
             new Dictionary<string, GroupList>();
-        readonly PnxTransact _transact = new PnxTransact();
+        readonly BelriniaTransact _transact = new BelriniaTransact();
         PnxClientList _clientList;                                   // list view
         Pop _showPop;
         jQueryObject _tab;
@@ -134,7 +130,7 @@ textarea.Receipients.New {
         /// </summary>
         static TabReceipients()
         {
-            AllClients = new PnxClients();
+            AllClients = new BelriniaClients();
             DomElement.Defer(() =>
             {
                 Css.AddStyleTag(Uri.Join(Dirt.NsbPluginUrl, "css/token-input-facebook.css"));
@@ -214,7 +210,7 @@ textarea.Receipients.New {
             // The dragged row's parent carries the client key; rows without one are ignored.
             string key = (string)ui.draggable.Parent().GetDataValue("key");
             if (key != null) EmailList.Value(ParseEmList.ToColumn(EmailList.GetValue() + 
-                PnxClientData.ToEmailItem(AllClients.Clients[key]), ","));
+                BelriniaClientData.ToEmailItem(AllClients.Clients[key]), ","));
         }
         void OnAddTransact(jQueryEvent e, object email)
         {
@@ -376,7 +372,7 @@ textarea.Receipients.New {
             // Group tabs use PnxGroupList, and both views are built from AllClients' list for the
             // tab.
             if (IsAllTab) _clientList = new PnxClientList(_tab).Init(AllClients, AllClients.GroupList("All")).RefreshList();
-            else _clientList = new PnxGroupList(_tab).Init(AllClients, AllClients.GroupList(_tabName)).RefreshList();
+            else _clientList = new BelriniaGroupList(_tab).Init(AllClients, AllClients.GroupList(_tabName)).RefreshList();
             UpdateListCount(_tab, _clientList.Count);
         }
         /// <summary>
@@ -415,9 +411,9 @@ textarea.Receipients.New {
                 // contain no leftovers.
                 _groups[tab] = new GroupList();
             }
-            foreach (KeyValuePair<string, PnxClientData> pair in AllClients.Clients)
+            foreach (KeyValuePair<string, BelriniaClientData> pair in AllClients.Clients)
             {
-                foreach (KeyValuePair<string, PnxClientGroup> gr in pair.Value.groups.Groups)
+                foreach (KeyValuePair<string, BelriniaClientGroup> gr in pair.Value.groups.Groups)
                 {
                     // Assumes each client's group keys are inner tab ids; any other key is missing
                     // from _groups.
@@ -470,21 +466,21 @@ textarea.Receipients.New {
                     onAdd: {3},
                     onDelete: {4}
                 }})", jRecipSearch, vert,
-                    new Func<PnxClientData, string>(item => string.Format("<li>{0}</li>", item.name)),
-                    new Action <PnxClientData>(item => EmailList.Value(ParseEmList.ToColumn(EmailList.GetValue()+item.email,","))),
-                    new Action <PnxClientData>(item => EmailList.Value(ParseEmList.RemoveFromList(item.email, EmailList.GetValue())))
+                    new Func<BelriniaClientData, string>(item => string.Format("<li>{0}</li>", item.name)),
+                    new Action <BelriniaClientData>(item => EmailList.Value(ParseEmList.ToColumn(EmailList.GetValue()+item.email,","))),
+                    new Action <BelriniaClientData>(item => EmailList.Value(ParseEmList.RemoveFromList(item.email, EmailList.GetValue())))
                 );
             }
             catch { Script.Literal("debugger"); }
         }
 
-        List<PnxClientData> VertEmail(string text)
+        List<BelriniaClientData> VertEmail(string text)
         {
-            List<PnxClientData> res = new List<PnxClientData>();
+            List<BelriniaClientData> res = new List<BelriniaClientData>();
             List<string> lst = ParseEmList.Clean(text);
             foreach (var al in lst)
             {
-                PnxClientData pcd = new PnxClientData();
+                BelriniaClientData pcd = new BelriniaClientData();
                 // The name is HTML-escaped because resultsFormatter writes it into markup, while
                 // the e-mail keeps the raw line so it still matches the token value.
                 pcd.name = al.Replace("<","&lt;").Replace(">","&gt;");

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Html;
 using System.Runtime.CompilerServices;
 using jQueryApi;
-using Sytenex;
-using Sytenex.Classes;
+using Nsb;
+using Nsb.Classes;
 
 namespace WelteTix {
     public class Html2Json {
