@@ -8,7 +8,8 @@ namespace Awaiter {
     /// <summary>
     /// A chain of steps run in order; each step may finish later (it calls Done on the chain).
     /// Commit starts the chain. At its end the parent's step is done with this chain's Result, or
-    /// a failure raised by Throw is handed to the parent unless a HandleDl handler takes it.
+    /// a failure raised by Throw is handed to the parent unless a HandleDl handler takes it. A step
+    /// that throws a script error fails the chain as "Exception".
     /// </summary>
     public class Await {
         /// <summary>
@@ -28,7 +29,8 @@ namespace Awaiter {
         private string _failure;
 
         /// <summary>
-        /// A fresh parent that nobody waits on: Done, failures and aborts handed to it go nowhere.
+        /// A fresh parent that nobody waits on: Done and aborts handed to it go nowhere; a failure is
+        /// only logged.
         /// </summary>
         public static Await AsyncAw {
             get {

@@ -51,7 +51,7 @@ namespace Nsb {
         /// The colour as PHP integer text "0xRRGGBB" (alpha dropped), e.g. "0xFF8000".
         /// </summary>
         public string ToPhp() {
-            return "0x" + (string)Script.Literal("{0}.toUpperCase()", Hex2(R) + Hex2(G) + Hex2(B));
+            return "0x" + (string)Script.Literal("({0}).toUpperCase()", Hex2(R) + Hex2(G) + Hex2(B));
         }
 
         static string Hex2(int v) {
