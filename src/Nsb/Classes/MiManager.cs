@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Html;
 using Awaiter;
 using jQueryApi;
-using Nsb;
 
 namespace Nsb.Classes {
     /// <summary>

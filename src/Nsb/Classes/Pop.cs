@@ -76,6 +76,10 @@ div.PnxPop div.PnxPopBtns button {
 div.PnxPopSplash {
     position: absolute;
     z-index: 9991;
+    pointer-events: none;
+}
+div.PnxPopSplash div.PnxPop {
+    pointer-events: auto;
 }
 div.PnxPopHider {
     position: fixed;
@@ -172,7 +176,8 @@ div.PnxPopHider {
 
         /// <summary>
         /// Puts a div.PnxPopSplash around the popup, wider by the given margins, and moves the popup
-        /// into it, so that leaving the splash means leaving both.
+        /// into it. The splash itself takes no mouse events (what it covers stays clickable), so its
+        /// mouseleave fires when the mouse leaves the popup.
         /// </summary>
         public jQueryObject AddSplash(int top, int right, int bottom, int left) {
             var off = Element.GetOffset();
