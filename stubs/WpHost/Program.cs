@@ -205,7 +205,8 @@ app.MapPost(App + "DataUrl.php", async (HttpRequest r) =>
     var d = await ReadData(r);
     var url = Str(d, "url") ?? "";
     var path = Uri.UnescapeDataString(Uri.TryCreate(url, UriKind.Absolute, out var u) && u.Scheme.StartsWith("http") ? u.AbsolutePath : url.Split('?', '#')[0]);
-    return HostFile(path) is { } f
+    // A missing image, wherever its path points, is the blank placeholder of its kind.
+    return (HostFile(path) ?? (placeholders.TryGetValue(Path.GetExtension(path).ToLowerInvariant(), out var p) ? p : null)) is { } f
         ? Results.Text($"data:{Str(d, "type") ?? f.Type};base64,{Convert.ToBase64String(f.Bytes)}", "text/plain")
         : Results.NotFound();
 });

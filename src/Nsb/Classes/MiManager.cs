@@ -193,17 +193,25 @@ namespace Nsb.Classes {
                 return;
             e.PreventDefault();
             CursorTo(el);
+            // The cursor stays on el while the menu is open (the glass would hide it), and after
+            // as long as the chosen handler holds it (a confirm).
+            CursorHold = true;
             var glass = jQuery.FromHtml("<div class='MiGlass'/>").AppendTo(Document.Body);
             var menu = jQuery.FromHtml("<div class='MiMenu'/>").AppendTo(Document.Body)
                 .CSS(new Dictionary("top", e.PageY, "left", e.PageX));
             Action close = delegate {
                 glass.Remove();
                 menu.Remove();
+                CursorHold = false;
             };
-            glass.Click(ev => { close(); })
+            glass.Click(ev => {
+                    close();
+                    HideCursor();
+                })
                 .Bind("contextmenu", ev => {
                     ev.PreventDefault();
                     close();
+                    HideCursor();
                 });
             foreach (KeyValuePair<string, jQueryEventHandler> item in items) {
                 var handler = item.Value;
@@ -211,6 +219,8 @@ namespace Nsb.Classes {
                     .Click(ev => {
                         close();
                         handler(ev);
+                        if (!CursorHold)
+                            HideCursor();
                     });
             }
         }

@@ -133,8 +133,7 @@ public partial class Emitter
             {
                 SetModel(pd);
                 var ps = _model.GetDeclaredSymbol(pd);
-                string field = AutoAsField(ps) ? ps.Name : "$" + ps.Name;
-                init.Append($"    this.{field} = {(pd.Initializer != null ? Expr(pd.Initializer.Value) : DefaultValue(ps.Type))};\n");
+                init.Append($"    this.${ps.Name} = {(pd.Initializer != null ? Expr(pd.Initializer.Value) : DefaultValue(ps.Type))};\n");
             }
         }
         bool hasBase = ext != "";
@@ -189,10 +188,9 @@ public partial class Emitter
                         Error(pd.GetLocation(), $"member name '{pd.Identifier.Text}' is used twice");
                     if (IsAuto(pd))
                     {
-                        if (AutoAsField(ps)) break;
                         string f = (ps.IsStatic ? TypeRef(sym) : "this") + ".$" + ps.Name;
                         sb.Append($"  {st}get {ps.Name}() {{ return {f}; }}\n");
-                        if (!ps.IsReadOnly) sb.Append($"  {st}set {ps.Name}(value) {{ {f} = value; }}\n");
+                        sb.Append($"  {st}set {ps.Name}(value) {{ {f} = value; }}\n");
                         break;
                     }
                     if (pd.ExpressionBody != null)
@@ -235,7 +233,7 @@ public partial class Emitter
             else if (m is PropertyDeclarationSyntax pd && IsStatic(pd.Modifiers) && IsAuto(pd))
             {
                 var ps = _model.GetDeclaredSymbol(pd);
-                yield return (AutoAsField(ps) ? ps.Name : "$" + ps.Name, ps.Type);
+                yield return ("$" + ps.Name, ps.Type);
             }
         }
     }
@@ -255,7 +253,7 @@ public partial class Emitter
             else if (m is PropertyDeclarationSyntax pd && IsStatic(pd.Modifiers) && IsAuto(pd) && pd.Initializer != null)
             {
                 var ps = _model.GetDeclaredSymbol(pd);
-                body.Append($"  {TypeRef(t.Symbol)}.{(AutoAsField(ps) ? ps.Name : "$" + ps.Name)} = {Expr(pd.Initializer.Value)};\n");
+                body.Append($"  {TypeRef(t.Symbol)}.${ps.Name} = {Expr(pd.Initializer.Value)};\n");
             }
         }
         foreach (var m in members)
@@ -272,9 +270,6 @@ public partial class Emitter
     static bool IsAuto(PropertyDeclarationSyntax pd) =>
         pd.ExpressionBody == null && pd.AccessorList != null && pd.AccessorList.Accessors.All(a => a.Body == null && a.ExpressionBody == null)
         && !pd.Modifiers.Any(SyntaxKind.AbstractKeyword) && !pd.Modifiers.Any(SyntaxKind.ExternKeyword);
-
-    // plain (non-virtual) auto-properties are plain fields, so stored objects serialise under their own names
-    static bool AutoAsField(IPropertySymbol p) => !p.IsVirtual && !p.IsOverride && !p.IsAbstract;
 
     string Params(BaseParameterListSyntax list)
     {

@@ -1,0 +1,102 @@
+// Job 5: Newsletter in-place editing through the page, each change read back from the host's page store.
+import { test, before, after } from 'node:test';
+import assert from 'node:assert/strict';
+import { readFileSync } from 'node:fs';
+import { join } from 'node:path';
+import { startHost, openPage } from './helpers/host.mjs';
+
+let host, browser, page, errors;
+const stored = () => readFileSync(join(host.dataDir, 'pages', 'newsletter-tab.html'), 'utf8');
+const heads = () => stored().match(/<h[26][^>]*>[^<]*/g).map((h) => h.replace(/<[^>]*>/, ''));
+async function until(fn) {
+  for (let i = 0; i < 50 && !fn(); i++) await new Promise((r) => setTimeout(r, 100));
+  assert.ok(fn(), String(fn));
+}
+const finish = () => page.click('div.NsbEditGlass', { position: { x: 5, y: 5 } });
+const menu = async (loc, item) => {
+  await loc.hover();
+  await loc.click({ button: 'right' });
+  await page.locator('div.MiMenuItem', { hasText: item }).click();
+};
+
+before(async () => {
+  host = await startHost();
+  ({ browser, page, errors } = await openPage(host.url));
+  await page.waitForSelector('#News h2.Minion');
+});
+after(async () => {
+  await browser?.close();
+  await host?.stop();
+});
+
+test('hover outlines a heading, a click edits it as rich text, finishing saves it; h4.Date is today', async () => {
+  const today = new Date().toLocaleDateString('en-US', { weekday: 'long', year: 'numeric', month: 'long', day: 'numeric' });
+  assert.equal(await page.textContent('#News h4.Date'), today);
+  const h2 = page.locator('#News h2', { hasText: 'Spring Games' });
+  await h2.hover();
+  const [c, b] = [await page.locator('div.MiCursor').boundingBox(), await h2.boundingBox()];
+  assert.ok(Math.abs(c.x + 2 - b.x) < 1 && Math.abs(c.y + 2 - b.y) < 1 && c.width >= b.width, 'cursor outline on the h2');
+  await h2.click();
+  assert.equal(await h2.getAttribute('contenteditable'), 'true');
+  await page.keyboard.type(' Now');
+  await page.keyboard.press('Control+i');
+  await page.keyboard.type('!');
+  await finish();
+  await until(() => stored().includes('>Spring Games Begin Now<i>!</i></h2>'));
+  assert.ok(stored().includes(`>${today}</h4>`));
+  assert.equal(await h2.getAttribute('contenteditable'), null);
+  assert.deepEqual(errors.filter((e) => !e.includes('Failed to load resource')), []);
+});
+
+test('right-click: add above and add below put a new article pair in place, delete asks first', async () => {
+  const items = async (loc) => { await loc.hover(); await loc.click({ button: 'right' }); };
+  await items(page.locator('#News h2', { hasText: 'Volunteers' }));
+  assert.deepEqual(await page.locator('div.MiMenuItem').allTextContents(), ['add above', 'add below', 'delete']);
+  await page.locator('div.MiMenuItem', { hasText: 'add below' }).click();
+  await until(() => heads().slice(4, 8).join('|') === 'Volunteers Wanted|We need helping hands for the summer fair. Reply to this letter if you can spare an afternoon.|~new article~|e');
+  assert.ok(stored().includes('~new article~</h2>\n<h6 class="Minion">e<br>plurbius<br>unum</h6><p'.replace('\n', '')) || /~new article~<\/h2><h6[^>]*>e<br>plurbius<br>unum<\/h6>\s*<p/.test(stored()));
+  await menu(page.locator('#News h6', { hasText: 'Every Saturday' }), 'add above');
+  await until(() => heads().slice(2, 5).join('|') === '~new article~|e|Kid Play Love Saturdays');
+
+  // delete from the new h6 (its h2 goes with it): Cancel keeps both, OK removes the pair
+  const newH6 = page.locator('td.right h6', { hasText: 'plurbius' });
+  await menu(newH6, 'delete');
+  assert.equal(await page.textContent('div.PnxPop div.NsbPopMsg'), 'Delete for sure?OKCancel');
+  assert.ok(await page.locator('div.MiCursor').isVisible(), 'the article stays outlined while asked');
+  await page.click('div.PnxPop button.PopCancel');
+  assert.equal(await page.locator('td.right h2', { hasText: '~new article~' }).count(), 1);
+  await menu(newH6, 'delete');
+  await page.click('div.PnxPop button.PopOk');
+  await until(() => heads().filter((h) => h === '~new article~').length === 1);
+  assert.equal(await page.locator('td.right h6', { hasText: 'plurbius' }).count(), 0);
+  assert.deepEqual(heads().slice(2, 5), ['~new article~', 'e', 'Kid Play Love Saturdays']);
+});
+
+test('links: a plain click is cancelled, a shift-click opens the link in a new window', async () => {
+  const a = page.locator('#News a');
+  await a.click();
+  assert.match(page.url(), /page=teltetix$/);
+  assert.equal(await page.locator('[contenteditable]').count(), 0);
+  const [popup] = await Promise.all([page.waitForEvent('popup'), a.click({ modifiers: ['Shift'] })]);
+  const req = await popup.waitForEvent('request').catch(() => null);
+  assert.match(req ? req.url() : popup.url(), /\/about\/$/);
+  await popup.close();
+});
+
+test('a floated image with a top margin and a border loses the border with a message; float margins', async () => {
+  await page.evaluate(() => jQuery('#News h6:contains(Every Saturday) img')
+    .attr('style', 'float:left;margin:8px 4px 0 6px;padding-left:5px;border:3px solid red;width:100px;height:100px')
+    .after('<img src="/wp-content/plugins/pnx-homepage/images/money.png" style="float:right;margin:0 7px 0 16px;border:2px solid blue;width:20px;height:20px">'));
+  await page.locator('#News h6', { hasText: 'Every Saturday' }).click({ position: { x: 150, y: 5 } });
+  await page.keyboard.type('?');
+  await finish();
+  await until(() => stored().includes('snack.?'));
+  assert.match(await page.textContent('div.PnxPop div.NsbPopMsg'), /cannot have both a border and vertical space\.The border has been removed\./);
+  const [left, right] = stored().match(/<img[^>]*>/g).map((s) => s.match(/style="([^"]*)"/)[1]);
+  assert.match(left, /margin: 8px 10px 0px 0px/);
+  assert.match(left, /padding-left: 0px/);
+  assert.doesNotMatch(left, /border-(width|style)|solid/);
+  assert.match(right, /margin: 0px 0px 0px 16px/);
+  assert.match(right, /border: 2px solid blue/);
+  assert.match(stored(), /src="http:\/\/127\.0\.0\.1:\d+\/wp-content\/plugins\/pnx-homepage\/images\/money\.png"/);
+});
