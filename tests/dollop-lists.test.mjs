@@ -38,14 +38,14 @@ async function editAndSave(tab, list, labels, index, pageName, text) {
   await page.frameLocator(`#${list} > div:nth-of-type(${index + 1}) iframe`).locator('body').click();
   await page.keyboard.press('Control+A');
   await page.keyboard.type(text);
-  await page.waitForFunction((sel) => getComputedStyle(document.querySelector(sel)).color === 'rgb(2, 42, 255)',
-    `#${tab} div.SaveBtn button`, { timeout: 3000 });
+  await page.waitForFunction(([sel, blue]) => getComputedStyle(document.querySelector(sel)).color === blue,
+    [`#${tab} div.SaveBtn button`, BLUE], { timeout: 3000 });
 
   await save.click();
   const pop = page.locator('div.PnxPop');
   assert.equal(await pop.evaluate((e) => jQuery(e).width()), 800);
-  assert.match(await pop.locator('div.NsbPopMsg').innerText(), new RegExp(`<li>${text}</li>`));
-  const put = page.waitForResponse((r) => /WpPost\.php/.test(r.url()) && /"put"/.test(r.request().postData() ?? ''));
+  assert.ok((await pop.locator('div.NsbPopMsg').innerText()).includes(`<li>${text}</li>`), 'the popup shows the collected HTML');
+  const put = page.waitForResponse((r) => /WpPost\.php/.test(r.url()) && decodeURIComponent(r.request().postData() ?? '').includes('"put"'));
   await pop.locator('button.PopOk').click();
   await put;
   await page.waitForFunction((sel) => !document.querySelector(sel), `#${tab} div.SaveBtn img`);

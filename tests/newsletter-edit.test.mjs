@@ -54,7 +54,7 @@ test('right-click: add above and add below put a new article pair in place, dele
   assert.deepEqual(await page.locator('div.MiMenuItem').allTextContents(), ['add above', 'add below', 'delete']);
   await page.locator('div.MiMenuItem', { hasText: 'add below' }).click();
   await until(() => heads().slice(4, 8).join('|') === 'Volunteers Wanted|We need helping hands for the summer fair. Reply to this letter if you can spare an afternoon.|~new article~|e');
-  assert.ok(stored().includes('~new article~</h2>\n<h6 class="Minion">e<br>plurbius<br>unum</h6><p'.replace('\n', '')) || /~new article~<\/h2><h6[^>]*>e<br>plurbius<br>unum<\/h6>\s*<p/.test(stored()));
+  assert.match(stored(), /afternoon\.<\/h6><h2 class="Minion">~new article~<\/h2><h6 class="Minion">e<br>plurbius<br>unum<\/h6>\s*<p/);
   await menu(page.locator('#News h6', { hasText: 'Every Saturday' }), 'add above');
   await until(() => heads().slice(2, 5).join('|') === '~new article~|e|Kid Play Love Saturdays');
 
@@ -77,9 +77,9 @@ test('links: a plain click is cancelled, a shift-click opens the link in a new w
   await a.click();
   assert.match(page.url(), /page=teltetix$/);
   assert.equal(await page.locator('[contenteditable]').count(), 0);
-  const [popup] = await Promise.all([page.waitForEvent('popup'), a.click({ modifiers: ['Shift'] })]);
-  const req = await popup.waitForEvent('request').catch(() => null);
-  assert.match(req ? req.url() : popup.url(), /\/about\/$/);
+  const [popup, req] = await Promise.all([page.waitForEvent('popup'),
+    page.context().waitForEvent('request', (r) => r.isNavigationRequest()), a.click({ modifiers: ['Shift'] })]);
+  assert.equal(req.url(), new URL('/about/', page.url()).href);
   await popup.close();
 });
 

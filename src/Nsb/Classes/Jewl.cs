@@ -10,7 +10,10 @@ namespace Nsb.Classes {
         [ScriptName("draggable")]
         public extern jQueryObject Draggable(Dictionary options);
 
-        [ScriptName("droppable")]
+        /// <summary>
+        /// jQuery UI droppable; its drop handler runs once the drag has ended (JqExtensions.DropAfterDrag).
+        /// </summary>
+        [InlineCode("{this}.droppable(Nsb.Classes.JqExtensions.DropAfterDrag({options}))")]
         public extern jQueryObject Droppable(Dictionary options);
     }
 }

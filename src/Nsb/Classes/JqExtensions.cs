@@ -9,5 +9,17 @@ namespace Nsb.Classes {
         public static int Pint(this jQueryObject el, string cssProperty) {
             return (int)Script.Literal("(parseInt({0}, 10) || 0)", el.GetCSS(cssProperty));
         }
+
+        /// <summary>
+        /// The droppable options with drop deferred: jQuery UI calls drop before the draggable's own
+        /// stop, and a drop handler that redraws the list would remove the dragged element first.
+        /// </summary>
+        public static Dictionary DropAfterDrag(Dictionary options) {
+            Action<jQueryEvent, object> drop = (Action<jQueryEvent, object>)options["drop"];
+            options["drop"] = new Action<jQueryEvent, object>(delegate(jQueryEvent e, object ui) {
+                DomElement.Defer(delegate { drop(e, ui); });
+            });
+            return options;
+        }
     }
 }

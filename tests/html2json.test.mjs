@@ -1,0 +1,49 @@
+// Job 10: WelteTix.Html2Json, called in the admin page through the compiled script.
+import { test, before, after } from 'node:test';
+import assert from 'node:assert/strict';
+import { startHost, openPage } from './helpers/host.mjs';
+
+let host, browser, page;
+before(async () => {
+  host = await startHost();
+  ({ browser, page } = await openPage(host.url));
+  await page.waitForSelector('#TelteTixTabs');
+});
+after(async () => {
+  await browser?.close();
+  await host?.stop();
+});
+
+test('Parse gives an item per heading, paragraph and image, a border item only for a visible border', async () => {
+  const r = await page.evaluate(() => {
+    const w = jQuery('<div style="position:absolute;top:300px;left:100px;width:400px;padding:10px;font:16px/20px Arial">' +
+      '<h2 style="margin:0;font:italic bold 20px/24px Georgia;color:#336699">Title</h2>' +
+      '<p style="margin:6px 0 0 20px;border:2px dashed red;color:rgb(10,20,30)">Hello <b>bold</b></p>' +
+      '<p style="margin:0;border-width:3px">no visible border</p>' +
+      '<img src="/wp-content/plugins/pnx-homepage/images/PnxLogo75.png" style="display:block;width:50px;height:40px">' +
+      '</div>').appendTo(document.body);
+    const h = new WelteTix.Html2Json().Parse(w);
+    const imgOnly = new WelteTix.Html2Json().Parse(w, (c) => { c.Selects = 'img'; }).Slide.items.length;
+    w.remove();
+    return { json: h.AsJson, items: h.AsJsonItems, imgOnly };
+  });
+  const items = JSON.parse(r.json).items;
+  const pick = (it, keys) => Object.fromEntries(keys.map((k) => [k, it[k]]));
+  const box = ['type', 'top', 'left', 'width', 'height'];
+  assert.deepEqual(items.map((it) => pick(it, box)), [
+    { type: 'h2', top: 10, left: 10, width: 400, height: 24 },
+    { type: 'p', top: 40, left: 30, width: 376, height: 20 },
+    { type: 'p', top: 40, left: 30, width: 376, height: 20 },
+    { type: 'p', top: 64, left: 10, width: 400, height: 20 },
+    { type: 'img', top: 84, left: 10, width: 50, height: 40 },
+  ]);
+  assert.deepEqual(pick(items[0], ['fontColor', 'fontFamily', 'fontSize', 'fontStyle', 'fontWeight', 'nodes', 'content']),
+    { fontColor: '0x336699', fontFamily: 'Georgia', fontSize: 20, fontStyle: 'italic', fontWeight: '700', nodes: 1, content: '(3,,0:0:x)[Title]' });
+  assert.equal(items[1].fontColor, '0x0A141E');
+  assert.match(items[1].content, /^\(3,,0:0:x\)\[Hello \]\(1,B,3\d\d:[\d.]+:\d+x\d+\)\[bold\]$/);
+  assert.deepEqual(pick(items[2], ['borderStyle', 'borderWidth', 'content']), { borderStyle: 'dashed', borderWidth: 2, content: null });
+  assert.equal(items[3].borderStyle, undefined);
+  assert.equal(items[4].content, '/wp-content/plugins/pnx-homepage/images/PnxLogo75.png');
+  assert.equal(r.items, items.map((it) => JSON.stringify(it, null, 4)).join(''));
+  assert.equal(r.imgOnly, 1);
+});
