@@ -131,7 +131,7 @@ table.PnxClientList td.Dim {
                         "zIndex" , 500
                     ));
                 jQuery.FromHtml(@"<td/>").AppendTo(tr).Text(cd.email);
-				jQuery.FromHtml(@"<td/>").AppendTo(tr).Text(cd.mobile_phone??cd.home_phone)
+				jQuery.FromHtml(@"<td/>").AppendTo(tr).Text(cd.mobile_phone??cd.home_phone??"")
 					.DoubleClick(UpdateFld(cd.email, Fld((string)Script.Literal(@"'{0}'", cd.mobile_phone))));
                 
                 AddExtraColumns(tr, cd);

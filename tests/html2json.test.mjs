@@ -29,14 +29,8 @@ test('Parse gives an item per heading, paragraph and image, a border item only f
   });
   const items = JSON.parse(r.json).items;
   const pick = (it, keys) => Object.fromEntries(keys.map((k) => [k, it[k]]));
-  const box = ['type', 'top', 'left', 'width', 'height'];
-  assert.deepEqual(items.map((it) => pick(it, box)), [
-    { type: 'h2', top: 10, left: 10, width: 400, height: 24 },
-    { type: 'p', top: 40, left: 30, width: 376, height: 20 },
-    { type: 'p', top: 40, left: 30, width: 376, height: 20 },
-    { type: 'p', top: 64, left: 10, width: 400, height: 20 },
-    { type: 'img', top: 84, left: 10, width: 50, height: 40 },
-  ]);
+  assert.deepEqual(items.map((it) => [it.type, it.top, it.left, it.width, it.height]), [
+    ['h2', 10, 10, 400, 24], ['p', 40, 30, 376, 20], ['p', 40, 30, 376, 20], ['p', 64, 10, 400, 20], ['img', 84, 10, 50, 40]]);
   assert.deepEqual(pick(items[0], ['fontColor', 'fontFamily', 'fontSize', 'fontStyle', 'fontWeight', 'nodes', 'content']),
     { fontColor: '0x336699', fontFamily: 'Georgia', fontSize: 20, fontStyle: 'italic', fontWeight: '700', nodes: 1, content: '(3,,0:0:x)[Title]' });
   assert.equal(items[1].fontColor, '0x0A141E');

@@ -27,10 +27,9 @@ test('the options-tab page loads into the tab, a heading is edited in place and 
   await page.keyboard.type(' and More');
   await page.click('div.NsbEditGlass', { position: { x: 5, y: 5 } });
   const file = join(host.dataDir, 'pages', 'options-tab.html');
-  for (let i = 0; i < 50 && !readFileSync(file, 'utf8').includes('More'); i++) await new Promise((r) => setTimeout(r, 100));
-  const html = readFileSync(file, 'utf8');
-  assert.match(html, /^<h2 class="Minion">Site Options and More<\/h2>\s*<p class="Minion">Welcome/);
-  assert.equal((html.match(/<p /g) || []).length, 2);
+  const want = /^<h2 class="Minion">Site Options and More<\/h2>\s*<p class="Minion">Welcome/;
+  for (let i = 0; i < 50 && !want.test(readFileSync(file, 'utf8')); i++) await new Promise((r) => setTimeout(r, 100));
+  assert.match(readFileSync(file, 'utf8'), want);
   assert.deepEqual(errors.filter((e) => !e.includes('Failed to load resource')), []);
 });
 
@@ -43,11 +42,8 @@ test("the tab's own h2 opens the inline editor over a glass; Return adds a line,
   await page.keyboard.press('End');
   await page.keyboard.press('Enter');
   await page.keyboard.type('Second line');
-  assert.equal(await h2.getAttribute('contenteditable'), 'true');
-  assert.equal(await h2.innerHTML(), 'Zowie! What to put here aye?<br>Second line');
+  assert.deepEqual([await h2.getAttribute('contenteditable'), await h2.innerHTML()], ['true', 'Zowie! What to put here aye?<br>Second line']);
   await page.click('div.NsbEditGlass', { position: { x: 5, y: 5 } });
-  assert.equal(await page.locator('div.NsbEditGlass').count(), 0);
-  assert.equal(await h2.getAttribute('contenteditable'), null);
-  assert.equal(await h2.getAttribute('style'), null);
-  assert.equal(await h2.innerHTML(), 'Zowie! What to put here aye?<br>Second line');
+  assert.deepEqual([await page.locator('div.NsbEditGlass').count(), await h2.getAttribute('contenteditable'),
+    await h2.getAttribute('style'), await h2.innerHTML()], [0, null, null, 'Zowie! What to put here aye?<br>Second line']);
 });

@@ -71,6 +71,14 @@ string Inside(string dir, string rel)
     return full;
 }
 
+// Written beside the file and moved over it, so a read at the same moment never sees it half written.
+static async Task WriteWhole(string file, string text)
+{
+    var tmp = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
+    await File.WriteAllTextAsync(tmp, text);
+    File.Move(tmp, file, true);
+}
+
 async Task<JsonElement> ReadData(HttpRequest r)
 {
     string? s = r.HasFormContentType ? (await r.ReadFormAsync())["Data"].FirstOrDefault() : null;
@@ -122,7 +130,7 @@ app.MapMethods(App + "WpPost.php", ["GET", "POST"], async (HttpRequest r) =>
     if (Str(d, "put") is string put)
     {
         var content = Str(d, "content") ?? "";
-        await File.WriteAllTextAsync(Inside(pages, put + ".html"), content);
+        await WriteWhole(Inside(pages, put + ".html"), content);
         return Results.Json(new { content });
     }
     var file = Inside(pages, (Str(d, "get") ?? throw new Status(400, "no get/put/getPageList")) + ".html");
@@ -144,7 +152,7 @@ app.MapMethods(App + "FileBlob.php", ["GET", "POST"], async (HttpRequest r) =>
                 : Results.NotFound();
         case "store":
             Directory.CreateDirectory(Path.GetDirectoryName(file)!);
-            await File.WriteAllTextAsync(file, Str(d, "content") ?? "");
+            await WriteWhole(file, Str(d, "content") ?? "");
             return Results.Json(new { ok = true });
         default: throw new Status(400, "bad op");
     }
