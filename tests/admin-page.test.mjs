@@ -1,17 +1,13 @@
 // Job 1: the admin page, its five tabs, each tab's class created by name when it first opens.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
-import { startHost, openPage } from './helpers/host.mjs';
+import { openAdmin } from './helpers/host.mjs';
 
-let host, browser, page, errors;
+let page, errors, close;
 before(async () => {
-  host = await startHost();
-  ({ browser, page, errors } = await openPage(host.url));
+  ({ page, errors, close } = await openAdmin());
 });
-after(async () => {
-  await browser?.close();
-  await host?.stop();
-});
+after(() => close?.());
 
 test('five tabs with Newsletter open first; each other tab is created once by name, then shown on every open', async () => {
   await page.waitForSelector('#News h2.Minion');
@@ -39,5 +35,5 @@ test('five tabs with Newsletter open first; each other tab is created once by na
   assert.deepEqual(await page.evaluate(() => calls), 
     [...tabs.flatMap((t) => [`${t}.InitTab(${t})`, `${t}.ShowTab()`]), 'TabNewsLetter.ShowTab()', 'TabOptions.ShowTab()']);
   await page.waitForTimeout(1000);
-  assert.deepEqual(errors.filter((e) => !e.includes('Failed to load resource')), []);
+  assert.deepEqual(errors, []);
 });

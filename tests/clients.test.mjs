@@ -3,9 +3,9 @@ import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync } from 'node:fs';
 import { join } from 'node:path';
-import { startHost, openPage } from './helpers/host.mjs';
+import { openAdmin, until } from './helpers/host.mjs';
 
-let host, browser, page, errors;
+let host, page, errors, close;
 const group = (g) => readFileSync(join(host.dataDir, 'db', 'newsletter', g + '.txt'), 'utf8');
 // the host may be writing the blob just then: read again until it parses
 function clients() {
@@ -13,10 +13,6 @@ function clients() {
     try { return JSON.parse(readFileSync(join(host.dataDir, 'db', 'clients', '@ByEmail.json'), 'utf8')); }
     catch (e) { if (i > 20) throw e; Atomics.wait(new Int32Array(new SharedArrayBuffer(4)), 0, 0, 50); }
   }
-}
-async function until(fn) {
-  for (let i = 0; i < 50 && !fn(); i++) await new Promise((r) => setTimeout(r, 100));
-  assert.ok(fn(), String(fn));
 }
 const inner = async (name) => {
   await page.click(`#PnxRecipTabs a[href="#${name}"]`);
@@ -35,15 +31,11 @@ async function drag(from, to) {
 }
 
 before(async () => {
-  host = await startHost();
-  ({ browser, page, errors } = await openPage(host.url));
+  ({ host, page, errors, close } = await openAdmin());
   await page.click('#TelteTixTabs a[href="#TabReceipients"]');
   await page.waitForSelector('#YesPlayLove table.PnxClientList');
 });
-after(async () => {
-  await browser?.close();
-  await host?.stop();
-});
+after(() => close?.());
 
 test('YesPlayLove opens first; addresses added on Test go into Test.txt and the client blob', async () => {
   assert.deepEqual(await page.locator('#PnxRecipTabs li').allTextContents(), ['All', 'YesPlayLove', 'Test', 'Spare']);
@@ -117,5 +109,5 @@ test('a name dragged onto the textarea adds its address; dropped on the trash it
   await until(() => group('Spare') === '"Cara Diaz" <cara.diaz@example.com>;');
   await until(() => !clients()['dan.wu@example.com'].groups.Spare.member);
   assert.deepEqual(await names('Spare'), ['Cara Diaz']);
-  assert.deepEqual(errors.filter((e) => !e.includes('Failed to load resource')), []);
+  assert.deepEqual(errors, []);
 });

@@ -2,19 +2,15 @@
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync } from 'node:fs';
-import { startHost, openPage } from './helpers/host.mjs';
+import { openAdmin } from './helpers/host.mjs';
 
 const BLUE = 'rgb(2, 42, 255)';
-let host, browser, page, errors;
+let host, page, errors, close;
 before(async () => {
-  host = await startHost();
-  ({ browser, page, errors } = await openPage(host.url));
+  ({ host, page, errors, close } = await openAdmin());
   await page.waitForSelector('#TelteTixTabs');
 });
-after(async () => {
-  await browser?.close();
-  await host?.stop();
-});
+after(() => close?.());
 
 async function storedPage(name) {
   const r = await fetch(new URL('/wp-content/plugins/nsb/app/WpPost.php', host.url),
@@ -68,5 +64,5 @@ test('FunPlayLove: day 17 retyped turns Save blue, and Save stores it in the 17t
 test('Homepage Slider: the last of its 10 slides retyped and saved into the 10th li', async () => {
   const r = await editAndSave('TabHomePageSlider', 'HomePageSliderEdit', slides, 9, 'homepage-slider', 'Come find us uptown');
   assert.equal(r.stored, r.expected);
-  assert.deepEqual(errors.filter((e) => !/Failed to load resource/.test(e)), []);
+  assert.deepEqual(errors, []);
 });

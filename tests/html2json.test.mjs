@@ -1,18 +1,14 @@
 // Job 10: WelteTix.Html2Json, called in the admin page through the compiled script.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
-import { startHost, openPage } from './helpers/host.mjs';
+import { openAdmin } from './helpers/host.mjs';
 
-let host, browser, page;
+let page, close;
 before(async () => {
-  host = await startHost();
-  ({ browser, page } = await openPage(host.url));
+  ({ page, close } = await openAdmin());
   await page.waitForSelector('#TelteTixTabs');
 });
-after(async () => {
-  await browser?.close();
-  await host?.stop();
-});
+after(() => close?.());
 
 test('Parse gives an item per heading, paragraph and image, a border item only for a visible border', async () => {
   const r = await page.evaluate(() => {

@@ -3,15 +3,11 @@ import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync } from 'node:fs';
 import { join } from 'node:path';
-import { startHost, openPage } from './helpers/host.mjs';
+import { openAdmin, until } from './helpers/host.mjs';
 
-let host, browser, page, errors;
+let host, page, errors, close;
 const stored = () => readFileSync(join(host.dataDir, 'pages', 'newsletter-tab.html'), 'utf8');
 const heads = () => (stored().match(/<h[26][^>]*>[^<]*/g) || []).map((h) => h.replace(/<[^>]*>/, ''));
-async function until(fn) {
-  for (let i = 0; i < 50 && !fn(); i++) await new Promise((r) => setTimeout(r, 100));
-  assert.ok(fn(), String(fn));
-}
 const finish = () => page.click('div.NsbEditGlass', { position: { x: 5, y: 5 } });
 async function menu(loc, item) { // right-click loc, choose item; gives the menu's items
   await loc.hover();
@@ -22,14 +18,10 @@ async function menu(loc, item) { // right-click loc, choose item; gives the menu
 }
 
 before(async () => {
-  host = await startHost();
-  ({ browser, page, errors } = await openPage(host.url));
+  ({ host, page, errors, close } = await openAdmin());
   await page.waitForSelector('#News h2.Minion');
 });
-after(async () => {
-  await browser?.close();
-  await host?.stop();
-});
+after(() => close?.());
 
 test('hover outlines a heading, a click edits it as rich text, finishing saves it; h4.Date is today', async () => {
   const today = new Date().toLocaleDateString('en-US', { weekday: 'long', year: 'numeric', month: 'long', day: 'numeric' });
@@ -46,7 +38,7 @@ test('hover outlines a heading, a click edits it as rich text, finishing saves i
   await finish();
   await until(() => stored().includes('>Spring Games Begin Now<i>!</i></h2>'));
   assert.ok(stored().includes(`>${today}</h4>`));
-  assert.deepEqual(errors.filter((e) => !e.includes('Failed to load resource')), []);
+  assert.deepEqual(errors, []);
 });
 
 test('right-click: add above and add below put a new article pair in place, delete asks first', async () => {

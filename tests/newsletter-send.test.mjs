@@ -3,18 +3,14 @@ import { test, before, after, beforeEach } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync, readdirSync, rmSync, existsSync } from 'node:fs';
 import { join } from 'node:path';
-import { startHost, openPage } from './helpers/host.mjs';
+import { openAdmin } from './helpers/host.mjs';
 
-let host, browser, page, errors;
+let host, page, errors, close;
 before(async () => {
-  host = await startHost();
-  ({ browser, page, errors } = await openPage(host.url));
+  ({ host, page, errors, close } = await openAdmin());
   await page.waitForSelector('#News h4.Date:not(:empty)');
 });
-after(async () => {
-  await browser?.close();
-  await host?.stop();
-});
+after(() => close?.());
 const outbox = () => join(host.dataDir, 'outbox');
 beforeEach(() => rmSync(outbox(), { recursive: true, force: true }));
 
@@ -72,7 +68,7 @@ test('test send: one message per address of Test.txt with the inlined newsletter
   // the floated image is aligned; the background is the plain URL without InlineImages
   assert.match(html, /<img [^>]*style="float: left;[^"]*" align="left">/);
   assert.ok(!html.includes('cid:'));
-  assert.deepEqual(errors.filter((e) => !e.startsWith('Failed to load resource')), []);
+  assert.deepEqual(errors, []);
 });
 
 test('with InlineImages the background goes as the bgimg part; send to all mails YesPlayLove', async () => {

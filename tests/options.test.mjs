@@ -3,20 +3,16 @@ import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync } from 'node:fs';
 import { join } from 'node:path';
-import { startHost, openPage } from './helpers/host.mjs';
+import { openAdmin } from './helpers/host.mjs';
 
-let host, browser, page, errors;
+let host, page, errors, close;
 before(async () => {
-  host = await startHost();
-  ({ browser, page, errors } = await openPage(host.url));
+  ({ host, page, errors, close } = await openAdmin());
   await page.waitForSelector('#News h2.Minion');
   await page.click('a[href="#TabOptions"]');
   await page.waitForSelector('#TabOptions .AdminTabPage h2.Minion');
 });
-after(async () => {
-  await browser?.close();
-  await host?.stop();
-});
+after(() => close?.());
 
 test('the options-tab page loads into the tab, a heading is edited in place and saved', async () => {
   const p = page.locator('#TabOptions .AdminTabPage p').first();
@@ -30,7 +26,7 @@ test('the options-tab page loads into the tab, a heading is edited in place and 
   const want = /^<h2 class="Minion">Site Options and More<\/h2>\s*<p class="Minion">Welcome/;
   for (let i = 0; i < 50 && !want.test(readFileSync(file, 'utf8')); i++) await new Promise((r) => setTimeout(r, 100));
   assert.match(readFileSync(file, 'utf8'), want);
-  assert.deepEqual(errors.filter((e) => !e.includes('Failed to load resource')), []);
+  assert.deepEqual(errors, []);
 });
 
 test("the tab's own h2 opens the inline editor over a glass; Return adds a line, the glass finishes", async () => {

@@ -1,22 +1,14 @@
 // Job 9: ParseEmList, called in the admin page through the compiled script.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
-import { startHost, openPage } from './helpers/host.mjs';
+import { openAdmin } from './helpers/host.mjs';
 
-let host, browser, page, errors;
+let page, close;
 before(async () => {
-  host = await startHost();
-  ({ browser, page, errors } = await openPage(host.url));
+  ({ page, close } = await openAdmin());
+  await page.waitForFunction(() => window.TelteTix && TelteTix.ParseEmList);
 });
-after(async () => {
-  await browser?.close();
-  await host?.stop();
-});
-
-test('the admin page loads the compiled script with an empty console', async () => {
-  await page.waitForSelector('#TelteTixTabs');
-  assert.deepEqual(errors, []);
-});
+after(() => close?.());
 
 test('Clean keeps one sorted entry per address from names, quoted names, bare addresses and vCards', async () => {
   const text = '"ann LEE" <Ann@Example.com>, Bob stone bob@stone.org; zed@z.net\n' +

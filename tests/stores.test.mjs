@@ -3,13 +3,12 @@ import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync } from 'node:fs';
 import { join } from 'node:path';
-import { startHost, openPage } from './helpers/host.mjs';
+import { openAdmin } from './helpers/host.mjs';
 
-let host, browser, page, stores = 0;
+let host, page, close, stores = 0;
 const blob = (f) => JSON.parse(readFileSync(join(host.dataDir, 'db', f), 'utf8'));
 before(async () => {
-  host = await startHost();
-  ({ browser, page } = await openPage(host.url));
+  ({ host, page, close } = await openAdmin());
   await page.waitForSelector('#TelteTixTabs');
   page.on('request', (r) => { if (/FileBlob\.php$/.test(r.url()) && decodeURIComponent(r.postData()).includes('"op":"store"')) stores++; });
   // run(fn): resolves 'done', 'Ajax Load Error' or 'stopped' (aborted)
@@ -19,10 +18,7 @@ before(async () => {
     window.idle = async () => { while (jQuery.active) await new Promise((r) => setTimeout(r, 20)); };
   });
 });
-after(async () => {
-  await browser?.close();
-  await host?.stop();
-});
+after(() => close?.());
 
 test('BelriniaClients: load, edits, clone write-through, saved only when changed, kept after a reload', async () => {
   const r0 = await page.evaluate(async () => {

@@ -3,16 +3,12 @@ import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync } from 'node:fs';
 import { join } from 'node:path';
-import { startHost, openPage } from './helpers/host.mjs';
+import { openAdmin, until } from './helpers/host.mjs';
 
-let host, browser, page, errors;
+let host, page, errors, close;
 const stored = () => readFileSync(join(host.dataDir, 'db', 'finances', 'transact.json'), 'utf8');
 const annTx = () => { try { return JSON.parse(stored()).filter((t) => t.email === 'ann.lee@example.com'); } catch { return []; } };
 const day = (d) => d.toLocaleDateString('en-US');
-async function until(fn) {
-  for (let i = 0; i < 50 && !fn(); i++) await new Promise((r) => setTimeout(r, 100));
-  assert.ok(fn(), String(fn));
-}
 const money = (email) => page.locator('#YesPlayLove tbody tr', { hasText: email }).locator('td.Money');
 async function openEntry(email) {
   const b = await money(email).boundingBox();
@@ -25,15 +21,11 @@ const msg = () => page.textContent('div.EnTx p.Msg');
 const submit = () => page.click('div.EnTx button.Submit');
 
 before(async () => {
-  host = await startHost();
-  ({ browser, page, errors } = await openPage(host.url));
+  ({ host, page, errors, close } = await openAdmin());
   await page.click('#TelteTixTabs a[href="#TabReceipients"]');
   await page.waitForSelector('#YesPlayLove table.PnxClientList');
 });
-after(async () => {
-  await browser?.close();
-  await host?.stop();
-});
+after(() => close?.());
 
 test('a double-click on the money cell opens the Transaction popup beside it; a payment and a credit are stored', async () => {
   assert.match(await money('ann.lee@example.com').getAttribute('class'), /Bright/);
@@ -61,7 +53,7 @@ test('a double-click on the money cell opens the Transaction popup beside it; a 
   const [, pay, credit] = annTx();
   assert.deepEqual([pay.type, pay.category, pay.amount, pay.item, pay.date], ['pmt', 'pnb', 30, 'tnx', new Date('1/15/2020').getTime()]);
   assert.deepEqual([credit.type, credit.category, credit.amount, credit.date], ['crdt', 'ypl', -12.5, new Date(day(new Date())).getTime()]);
-  assert.deepEqual(errors.filter((e) => !e.includes('Failed to load resource')), []);
+  assert.deepEqual(errors, []);
 });
 
 test('a zero amount and dates after today or before 10/1/2012 give their messages and store nothing', async () => {

@@ -6,6 +6,7 @@ import { tmpdir } from 'node:os';
 import { join, dirname } from 'node:path';
 import { fileURLToPath } from 'node:url';
 import { chromium } from 'playwright-core';
+import assert from 'node:assert/strict';
 
 const root = join(dirname(fileURLToPath(import.meta.url)), '..', '..');
 
@@ -45,7 +46,21 @@ export async function openPage(url) {
   const page = await browser.newPage();
   const errors = [];
   page.on('pageerror', (e) => errors.push(e.message));
-  page.on('console', (m) => { if (m.type() === 'error') errors.push(m.text()); });
+  // script errors only: the first commit's CSS names fonts and images on outside hosts, which do not load here
+  page.on('console', (m) => { if (m.type() === 'error' && !m.text().startsWith('Failed to load resource')) errors.push(m.text()); });
   await page.goto(url);
   return { browser, page, errors };
+}
+
+// The host with its admin page open in Chromium, for one test file: { host, page, errors, close() }.
+export async function openAdmin() {
+  const host = await startHost();
+  const { browser, page, errors } = await openPage(host.url);
+  return { host, page, errors, close: async () => { await browser.close(); await host.stop(); } };
+}
+
+// Waits up to 5 s for fn() to hold, then asserts it.
+export async function until(fn) {
+  for (let i = 0; i < 50 && !fn(); i++) await new Promise((r) => setTimeout(r, 100));
+  assert.ok(fn(), String(fn));
 }
