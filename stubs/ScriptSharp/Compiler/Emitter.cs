@@ -148,7 +148,7 @@ public partial class Emitter
                 if (ctor.Initializer != null)
                 {
                     if (ctor.Initializer.IsKind(SyntaxKind.ThisConstructorInitializer)) Error(ctor.GetLocation(), "this(...) is not supported");
-                    else if (hasBase) superCall = $"    super({Args(ctor.Initializer, ctor.Initializer.ArgumentList)});\n";
+                    else if (hasBase) superCall = $"    super({OwnArgs(ArgsOf(ctor.Initializer))});\n";
                 }
             }
             sb.Append($"  constructor({ps}) {{\n{superCall}{init}");

@@ -48,11 +48,11 @@ public partial class Emitter
             case ConditionalExpressionSyntax ce:
                 return $"{Expr(ce.Condition)} ? {Expr(ce.WhenTrue)} : {Expr(ce.WhenFalse)}";
             case ParenthesizedLambdaExpressionSyntax pl:
-                return $"({string.Join(", ", pl.ParameterList.Parameters.Select(p => Local(p.Identifier.Text)))}) => {LambdaBody(pl.Body, pl)}";
+                return $"({string.Join(", ", pl.ParameterList.Parameters.Select(p => Local(p.Identifier.Text)))}) => {LambdaBody(pl.Body)}";
             case SimpleLambdaExpressionSyntax sl:
-                return $"({Local(sl.Parameter.Identifier.Text)}) => {LambdaBody(sl.Body, sl)}";
+                return $"({Local(sl.Parameter.Identifier.Text)}) => {LambdaBody(sl.Body)}";
             case AnonymousMethodExpressionSyntax am:
-                return $"({(am.ParameterList == null ? "" : string.Join(", ", am.ParameterList.Parameters.Select(p => Local(p.Identifier.Text))))}) => {LambdaBody(am.Block, am)}";
+                return $"({(am.ParameterList == null ? "" : string.Join(", ", am.ParameterList.Parameters.Select(p => Local(p.Identifier.Text))))}) => {LambdaBody(am.Block)}";
             case InterpolatedStringExpressionSyntax istr:
                 return Interpolated(istr);
             case TypeOfExpressionSyntax tof:
@@ -70,7 +70,7 @@ public partial class Emitter
         return "null";
     }
 
-    string LambdaBody(CSharpSyntaxNode body, SyntaxNode lambda)
+    string LambdaBody(CSharpSyntaxNode body)
     {
         if (body is BlockSyntax b)
         {
@@ -151,7 +151,7 @@ public partial class Emitter
             case IMethodSymbol m:
                 return MethodGroup(m, null, n);
             case IFieldSymbol or IPropertySymbol:
-                return sym.IsStatic ? StaticMember(sym) : MemberOn("this", sym, n);
+                return sym.IsStatic ? StaticMember(sym) : MemberOn("this", sym);
         }
         Error(n.GetLocation(), $"cannot resolve '{n}'");
         return n.Identifier.Text;
@@ -159,13 +159,13 @@ public partial class Emitter
 
     string StaticMember(ISymbol sym)
     {
-        if (sym is IPropertySymbol p && InlineOf(p) is { } tpl) return Template(tpl, null, new List<Arg>(), p.GetMethod);
+        if (sym is IPropertySymbol p && InlineOf(p) is { } tpl) return Template(tpl, null, new List<Arg>());
         return TypeRef(sym.ContainingType) + "." + MemberName(sym);
     }
 
-    string MemberOn(string target, ISymbol sym, SyntaxNode at)
+    string MemberOn(string target, ISymbol sym)
     {
-        if (sym is IPropertySymbol p && InlineOf(p) is { } tpl) return Template(tpl, target, new List<Arg>(), p.GetMethod);
+        if (sym is IPropertySymbol p && InlineOf(p) is { } tpl) return Template(tpl, target, new List<Arg>());
         return target + "." + MemberName(sym);
     }
 
@@ -195,7 +195,7 @@ public partial class Emitter
                 return MethodGroup(m, ma.Expression, ma);
             case IFieldSymbol or IPropertySymbol:
                 if (sym.IsStatic) return StaticMember(sym);
-                return MemberOn(Target(ma.Expression), sym, ma);
+                return MemberOn(Target(ma.Expression), sym);
         }
         Error(ma.GetLocation(), $"cannot resolve '{ma}'");
         return "null";
@@ -285,15 +285,13 @@ public partial class Emitter
         var parts = new List<string>();
         foreach (var a in args)
         {
-            if (a.Missing) { parts.Add(a.Values[0] == "undefined" ? "undefined" : a.Values[0]); continue; }
+            if (a.Missing) { parts.Add(a.Values[0]); continue; }
             if (a.Spread) parts.Add("..." + a.Values[0]);
             else parts.AddRange(a.Values);
         }
         while (parts.Count > 0 && parts[^1] == "undefined") parts.RemoveAt(parts.Count - 1);
         return string.Join(", ", parts);
     }
-
-    string Args(ConstructorInitializerSyntax init, ArgumentListSyntax list) => OwnArgs(ArgsOf(init));
 
     bool IsScriptLiteral(InvocationExpressionSyntax inv)
     {
@@ -323,7 +321,7 @@ public partial class Emitter
         {
             string recvLib = sym.IsStatic ? null : target == null ? "this" : target is BaseExpressionSyntax ? "super" : Target(target);
             var tpl = AttrArg(sym.OriginalDefinition, "InlineCodeAttribute");
-            if (tpl != null) return Template(tpl, recvLib, args, sym);
+            if (tpl != null) return Template(tpl, recvLib, args);
             string owner = sym.IsStatic ? TypeRef(sym.ContainingType) : recvLib;
             return $"{owner}.{MemberName(sym)}({LibArgs(args)})";
         }
@@ -345,7 +343,7 @@ public partial class Emitter
         if (IsLib(ctor))
         {
             var tpl = AttrArg(ctor.OriginalDefinition, "InlineCodeAttribute");
-            created = tpl != null ? Template(tpl, null, args, ctor) : $"new {TypeRef(type)}({LibArgs(args)})";
+            created = tpl != null ? Template(tpl, null, args) : $"new {TypeRef(type)}({LibArgs(args)})";
         }
         else created = $"new {TypeRef(type)}({OwnArgs(args)})";
         if (oc.Initializer == null) return created;
@@ -362,7 +360,7 @@ public partial class Emitter
     static readonly Regex Placeholder = new(@"\{(\*|this|[A-Za-z_][A-Za-z0-9_]*|\d+)\}");
 
     /// <summary>Expands an [InlineCode] template: {this}, {0}.., {name}, {*} (the params values).</summary>
-    string Template(string tpl, string recv, List<Arg> args, IMethodSymbol m)
+    string Template(string tpl, string recv, List<Arg> args)
     {
         return Placeholder.Replace(tpl, match =>
         {
