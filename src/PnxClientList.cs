@@ -121,7 +121,7 @@ table.PnxClientList td.Dim {
                             "tolerance" , "pointer"
                         ));
                 }
-                jQuery.FromHtml(@"<td/>").AppendTo(tr).Text(cd.name)
+                jQuery.FromHtml(@"<td/>").AppendTo(tr).Text(cd.name??"")
                     .DoubleClick(UpdateFld(cd.email, Fld((string)Script.Literal(@"'{0}'", cd.name))))
                     .Plugin<Jewl>()
                     .Draggable(new Dictionary(

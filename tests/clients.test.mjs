@@ -42,15 +42,16 @@ test('YesPlayLove opens first; addresses added on Test go into Test.txt and the 
   assert.equal(await page.textContent('#PnxRecipTabs li.ui-tabs-active'), 'YesPlayLove');
   assert.equal(await page.textContent('#YesPlayLove div.ItemCount'), '3 items');
   await inner('Test');
-  await page.fill('textarea.Receipients', '"Eve Moss" <Eve.Moss@Example.com>, Finn Hale finn@hale.org');
+  await page.fill('textarea.Receipients', '"Eve Moss" <Eve.Moss@Example.com>, Finn Hale finn@hale.org, hana.ito@mail.org');
   await button('add addresses to list');
   await until(() => group('Test').includes('finn@hale.org'));
-  assert.equal(group('Test'), '"Ann Lee" <ann.lee@example.com>;\r\n"Cara Diaz" <cara.diaz@example.com>;\r\n' +
+  assert.equal(group('Test'), '"" <hana.ito@mail.org>;\r\n"Ann Lee" <ann.lee@example.com>;\r\n"Cara Diaz" <cara.diaz@example.com>;\r\n' +
     '"Eve Moss" <eve.moss@example.com>;\r\n"Finn Hale" <finn@hale.org>;');
   await until(() => clients()['finn@hale.org']);
   const eve = clients()['eve.moss@example.com'];
   assert.deepEqual([eve.name, eve.groups.Test.member, eve.groups.YesPlayLove.member], ['Eve Moss', true, false]);
-  assert.equal(await page.textContent('#Test div.ItemCount'), '4 items');
+  assert.equal(await page.textContent('#Test div.ItemCount'), '5 items');
+  assert.equal(await row('Test', 'hana.ito@mail.org').locator('td.ui-draggable').textContent(), '');
   assert.equal(await page.inputValue('textarea.Receipients'), '');
 });
 
@@ -72,14 +73,14 @@ test('remove asks first: nothing without addresses, Cancel keeps, OK clears the 
   await page.click('div.PnxPop button.PopCancel');
   await page.waitForTimeout(300);
   assert.ok(group('Test').includes('eve.moss') && clients()['eve.moss@example.com'].groups.Test.member);
-  assert.equal((await names('Test')).length, 4);
+  assert.equal((await names('Test')).length, 5);
 
   await button('remove addresses from list');
   await page.click('div.PnxPop button.PopOk');
-  await until(() => group('Test') === '"Ann Lee" <ann.lee@example.com>;\r\n"Cara Diaz" <cara.diaz@example.com>;\r\n"Finn Hale" <finn@hale.org>;');
+  await until(() => group('Test') === '"" <hana.ito@mail.org>;\r\n"Ann Lee" <ann.lee@example.com>;\r\n"Cara Diaz" <cara.diaz@example.com>;\r\n"Finn Hale" <finn@hale.org>;');
   await until(() => !clients()['eve.moss@example.com'].groups.Test.member);
-  assert.deepEqual(await names('Test'), ['Ann Lee', 'Cara Diaz', 'Finn Hale']);
-  assert.equal(await page.textContent('#Test div.ItemCount'), '3 items');
+  assert.deepEqual(await names('Test'), ['', 'Ann Lee', 'Cara Diaz', 'Finn Hale']);
+  assert.equal(await page.textContent('#Test div.ItemCount'), '4 items');
 });
 
 test('on All a double-click toggles a group mark and renames a client in place', async () => {
