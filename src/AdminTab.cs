@@ -84,12 +84,13 @@ div.AdminTabPage {
             {
                 SetPageHeight();
                 // Only HTML from the last load is written back; if nothing was loaded, nothing is
-                // saved.
+                // saved and awp completes at once.
                 var html = LastLoadedHtml;
                 if (html != null) {
                     Wp.PutPageAw(awp, PageRowKey, html);
                     Inform.Trace("Saving page [{0}]", PageRowKey);
                 }
+                else awp.Done();
             }
         }
 

@@ -194,6 +194,11 @@ namespace TelteTix
 						if (it.Value.groups.Spare.member)
 							L.Add(it.Value);
 					break;
+				case "ArtPlayLove":
+					foreach (var it in Clients)
+						if (it.Value.groups.ArtPlayLove.member)
+							L.Add(it.Value);
+					break;
 				case "All":
 					foreach (var it in Clients)
 						L.Add(it.Value);
@@ -258,6 +263,7 @@ namespace TelteTix
 				}).AddDx(delegate(Await aw)
 				{
 					Clients = (Dictionary<String, BelriniaClientData>)aw.Result;
+					Loaded = true;
 					foreach (var P in Clients)
 					{
 						// Loaded JSON objects are plain data, so each is copied onto a new
@@ -296,5 +302,6 @@ namespace TelteTix
 		public String RowKey = "@ByEmail";
 		private Dictionary<String, BelriniaClientData> _clients = new Dictionary<String, BelriniaClientData>();
 		public BelriniaClients Host;
+		public bool Loaded;
 	}
 }

@@ -61,7 +61,7 @@ namespace TelteTix {
                  ListItems = PnxSlides.GetSlidesFromString( Content );
 
                  // Editors are only built when TinyMCE is loaded; otherwise the accordion stays
-                 // empty and saving would write an empty list.
+                 // empty and Save does nothing, so the stored list is kept.
                  if ( ((bool) Script.Literal( "typeof( tinyMCE ) == 'object'" ))
                    && ((bool) Script.Literal( "typeof( tinyMCE.execCommand ) == 'function'" )) ) {
                    BuildAccordion();
@@ -121,6 +121,8 @@ namespace TelteTix {
     }
 
     protected void SaveEv( jQueryEvent e ) {
+      if ( Ids.Count == 0 )
+        return;
       var content = CollectHtmlEdits();
 
       // Shows the collected HTML in an 800-wide popup, then writes it to the page; the write

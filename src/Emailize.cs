@@ -154,8 +154,8 @@ namespace TelteTix {
                 aw.AddAw(ImageMagic.GetDataUrlAw, imgPart.url, imgPart.type).AddDx(delegate(Await a) {
                     var url = (string)a.Result;
                     // Keeps only the base64 payload after the comma of the data URL, e.g.
-                    // "data:image/gif;base64,R0lG" gives "R0lG".
-                    imgPart.base64 = url.Split(",")[1];
+                    // "data:image/gif;base64,R0lG" gives "R0lG"; a null result leaves the part empty.
+                    if (url != null) imgPart.base64 = url.Split(",")[1];
                 });
             }
             aw.AddAw(ImageMagic.GetDataUrlAw, BgUrl, "image/jpeg").AddDx(delegate(Await a) {
@@ -261,11 +261,11 @@ namespace TelteTix {
                         if (hasBorder) {
                             if (wf == "left") {
                                 jQuery.FromHtml(String.Format(
-                                    "<img width='{0}' height='{1}' align='left' src='{2}'/>", mr, el.GetHeight(),
+                                    "<img width='{0}' height='{1}' align='left' src='{2}'/>", ml, el.GetHeight(),
                                     Uri.Join(Uri.Host, Dirt.PluginUrl, "images/TransDot.gif"))).
                                 InsertBefore(el);
                                 jQuery.FromHtml(String.Format(
-                                    "<img width='{0}' height='{1}' align='left' src='{2}'/>", ml, el.GetHeight(),
+                                    "<img width='{0}' height='{1}' align='left' src='{2}'/>", mr, el.GetHeight(),
                                     Uri.Join(Uri.Host, Dirt.PluginUrl, "images/TransDot.gif"))).
                                 InsertAfter(el);
                             } else {

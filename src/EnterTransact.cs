@@ -162,17 +162,16 @@ div.PnxPop.EnTx img.Closer {
             var amt = Number.ParseDouble(jQuery.Select(_trueId + " .Amount").GetValue());
             var txt = jQuery.Select(_trueId + " input.Date").GetValue().Trim();
             // An empty date box means now; other text is parsed by the Date constructor, and
-            // unparseable text fails the range check below.
+            // unparseable text (NaN) fails the check below.
             var date = string.IsNullOrEmpty(txt) ? Date.Now.GetTime() : new Date(txt).GetTime();
             // Credits are stored as negative amounts, so a positive credit entered as 25 is saved
             // as -25; a credit already entered negative is left as is.
             if (type == "crdt" && amt > 0)
                 amt = -amt;
-            // A blank or non-numeric amount also ends up here or falls through, since only zero is
-            // rejected by this test.
-            if (amt == 0) {
+            // A blank or non-numeric amount parses to NaN and is rejected like zero.
+            if (amt == 0 || Number.IsNaN(amt)) {
                 _msg.Html("please fill in an amount");
-            } else if (date > Date.Now.GetTime() || date < new Date("10/1/2012").GetTime()) {
+            } else if (Number.IsNaN(date) || date > Date.Now.GetTime() || date < new Date("10/1/2012").GetTime()) {
                 _msg.Html("please fill in valid date in mm/dd/yyyy format");
             } else {
                 // The popup fades before the spinner shows; it is closed only after the

@@ -184,9 +184,9 @@ namespace TelteTix {
                 for (int i = 0; i < em.Count; i++) {
                     string mx = ExtractAddr(em[i]);
                     if (!string.IsNullOrEmpty(mx)) {
-                        // ExtractName returns "" rather than null for no name, so the fallback to
-                        // an earlier name for this address is seldom taken.
-                        string found = ExtractName(em[i]) ?? ExtractName(list[mx]);
+                        // ExtractName returns "" for no name, so a nameless entry keeps the
+                        // earlier name for this address.
+                        string found = Script.Value(ExtractName(em[i]), ExtractName(list[mx]));
                         // One entry per lower-cased address; a later duplicate replaces the
                         // earlier one.
                         list[mx] = string.Format("\"{0}\" <{1}>", found, mx);

@@ -89,7 +89,9 @@ table.PnxClientList td.Dim {
         public PnxClientList RefreshList()
         {
             Debug.Assert(Element != null, "PnxClientList not attached");
-            // Binding on each refresh lets a RefreshClientList event redraw the table again.
+            // Binding on each refresh lets a RefreshClientList event redraw the table again; the
+            // earlier binding is dropped first, so one event redraws the current list once.
+            jQuery.Document.Unbind("RefreshClientList");
             DomElement.Bind("RefreshClientList", (jQueryEventHandler)(a => {
                 RefreshList();
             }));

@@ -143,7 +143,7 @@ textarea.Receipients.New {
         public bool IsAllTab { get{ return _tabName == "All"; }}
         /// <summary>
         /// Builds the form, wires the inner tabs and starts loading clients and transactions
-        /// without waiting for them; list views wait in ActivateTab until both have data.
+        /// without waiting for them; list views wait in ActivateTab until both have loaded.
         /// </summary>
         public override AdminTab InitTab(jQueryObject frame)
         {
@@ -201,15 +201,14 @@ textarea.Receipients.New {
         }
         public void ActivateTab(string tabName)
         {
-            // Waits until both clients and transactions hold at least one entry; if either stays
-            // empty the view is never drawn.
-            DomElement.WaitOn(() => UpdateListView(tabName), () => AllClients.Clients.Count > 0 && _transact.Trans.Count > 0 );
+            // Waits until both clients and transactions have loaded; either may be empty.
+            DomElement.WaitOn(() => UpdateListView(tabName), () => AllClients.Loaded && _transact.Loaded );
         }
         void OnDropNewers(jQueryEvent e, jQueryUiObject ui)
         {
             // The dragged row's parent carries the client key; rows without one are ignored.
             string key = (string)ui.draggable.Parent().GetDataValue("key");
-            if (key != null) EmailList.Value(ParseEmList.ToColumn(EmailList.GetValue() + 
+            if (key != null) EmailList.Value(ParseEmList.ToColumn(EmailList.GetValue() + "," +
                 BelriniaClientData.ToEmailItem(AllClients.Clients[key]), ","));
         }
         void OnAddTransact(jQueryEvent e, object email)
@@ -467,7 +466,7 @@ textarea.Receipients.New {
                     onDelete: {4}
                 }})", jRecipSearch, vert,
                     new Func<BelriniaClientData, string>(item => string.Format("<li>{0}</li>", item.name)),
-                    new Action <BelriniaClientData>(item => EmailList.Value(ParseEmList.ToColumn(EmailList.GetValue()+item.email,","))),
+                    new Action <BelriniaClientData>(item => EmailList.Value(ParseEmList.ToColumn(EmailList.GetValue()+","+item.email,","))),
                     new Action <BelriniaClientData>(item => EmailList.Value(ParseEmList.RemoveFromList(item.email, EmailList.GetValue())))
                 );
             }

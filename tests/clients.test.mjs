@@ -1,7 +1,7 @@
 // Job 7: the Clients tab driven as a user; group files and the client blob read back from the host.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
-import { readFileSync } from 'node:fs';
+import { readFileSync, writeFileSync } from 'node:fs';
 import { join } from 'node:path';
 import { openAdmin, until } from './helpers/host.mjs';
 
@@ -32,6 +32,8 @@ async function drag(from, to) {
 
 before(async () => {
   ({ host, page, errors, close } = await openAdmin());
+  // no transactions yet, as on a fresh site: the lists are drawn all the same
+  writeFileSync(join(host.dataDir, 'db', 'finances', 'transact.json'), '[]');
   await page.click('#TelteTixTabs a[href="#TabReceipients"]');
   await page.waitForSelector('#YesPlayLove table.PnxClientList');
 });
@@ -41,6 +43,7 @@ test('YesPlayLove opens first; addresses added on Test go into Test.txt and the 
   assert.deepEqual(await page.locator('#PnxRecipTabs li').allTextContents(), ['All', 'YesPlayLove', 'Test', 'Spare']);
   assert.equal(await page.textContent('#PnxRecipTabs li.ui-tabs-active'), 'YesPlayLove');
   assert.equal(await page.textContent('#YesPlayLove div.ItemCount'), '3 items');
+  assert.equal(await page.locator('#YesPlayLove td.Money.Dim').count(), 3);
   await inner('Test');
   await page.fill('textarea.Receipients', '"Eve Moss" <Eve.Moss@Example.com>, Finn Hale finn@hale.org, hana.ito@mail.org');
   await button('add addresses to list');
@@ -104,11 +107,14 @@ test('on All a double-click toggles a group mark and renames a client in place',
 test('a name dragged onto the textarea adds its address; dropped on the trash it leaves the group', async () => {
   await inner('Spare');
   const dan = row('Spare', 'dan.wu@example.com').locator('td.ui-draggable');
+  await page.fill('textarea.Receipients', 'zed@z.net');
   await drag(dan, page.locator('textarea.Receipients'));
-  await page.waitForFunction(() => document.querySelector('textarea.Receipients').value === '"Dan Wu" <dan.wu@example.com>,\n');
+  await page.waitForFunction(() => document.querySelector('textarea.Receipients').value === '"" <zed@z.net>,\n"Dan Wu" <dan.wu@example.com>,\n');
   await drag(dan, page.locator('#Spare td.Trash'));
   await until(() => group('Spare') === '"Cara Diaz" <cara.diaz@example.com>;');
   await until(() => !clients()['dan.wu@example.com'].groups.Spare.member);
   assert.deepEqual(await names('Spare'), ['Cara Diaz']);
+  // every redraw above bound RefreshClientList; one handler stays, for the list shown
+  assert.equal(await page.evaluate(() => jQuery._data(document, 'events').RefreshClientList.length), 1);
   assert.deepEqual(errors, []);
 });

@@ -61,6 +61,19 @@ test('FunPlayLove: day 17 retyped turns Save blue, and Save stores it in the 17t
   assert.equal(r.stored, r.expected);
 });
 
+test('without the editor library no editor is built, and Save keeps the stored list', async () => {
+  const bare = await page.context().browser().newPage();
+  await bare.route('**/tinymce.min.js', (r) => r.abort());
+  await bare.goto(host.url);
+  await bare.click('a[href="#TabFunPlayLove"]'); // its tinyMCE.init throws: tinyMCE is not defined
+  await bare.click('a[href="#TabHomePageSlider"]');
+  await bare.click('#TabHomePageSlider div.SaveBtn button');
+  await bare.waitForTimeout(500);
+  assert.equal(await bare.locator('div.PnxPop').count(), 0);
+  assert.equal(await storedPage('homepage-slider'), readFileSync(new URL('../stubs/WpHost/seed/pages/homepage-slider.html', import.meta.url), 'utf8'));
+  await bare.close();
+});
+
 test('Homepage Slider: the last of its 10 slides retyped and saved into the 10th li', async () => {
   const r = await editAndSave('TabHomePageSlider', 'HomePageSliderEdit', slides, 9, 'homepage-slider', 'Come find us uptown');
   assert.equal(r.stored, r.expected);

@@ -54,9 +54,11 @@ test('BelriniaClients: load, edits, clone write-through, saved only when changed
   const again = await page.evaluate(async () => [await run((a) => clients.SaveIfModAw(a)), await (async () => {
     const c = new TelteTix.BelriniaClients();
     await run((a) => c.LoadAw(a));
-    return [c.EmailList.length, c.Clients['zed@z.net'].groups.GroupOf('Spare').member, c.Clients['eve@x.com'].last_name];
+    c.Clients['cara.diaz@example.com'].groups.ArtPlayLove.member = true;
+    return [c.EmailList.length, c.Clients['zed@z.net'].groups.GroupOf('Spare').member, c.Clients['eve@x.com'].last_name,
+      c.GroupList('ArtPlayLove').map((x) => x.email)];
   })()]);
-  assert.deepEqual(again, ['done', [6, false, 'Adams']]);
+  assert.deepEqual(again, ['done', [6, false, 'Adams', ['cara.diaz@example.com']]]);
   assert.equal(stores, 2);
 });
 

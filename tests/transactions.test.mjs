@@ -56,16 +56,18 @@ test('a double-click on the money cell opens the Transaction popup beside it; a 
   assert.deepEqual(errors, []);
 });
 
-test('a zero amount and dates after today or before 10/1/2012 give their messages and store nothing', async () => {
+test('a zero or blank amount and dates after today, before 10/1/2012 or unreadable give their messages and store nothing', async () => {
   const before = stored();
   await openEntry('dan.wu@example.com');
-  await page.fill('div.EnTx input.Amount', '0');
-  await submit();
-  assert.equal(await msg(), 'please fill in an amount');
+  for (const amount of ['0', '']) {
+    await page.fill('div.EnTx input.Amount', amount);
+    await submit();
+    assert.equal(await msg(), 'please fill in an amount', amount);
+  }
   await page.click('div.EnTx input.Amount');
   assert.equal(await msg(), '');
   await page.fill('div.EnTx input.Amount', '5');
-  for (const date of [day(new Date(Date.now() + 86400000)), '9/30/2012']) {
+  for (const date of [day(new Date(Date.now() + 86400000)), '9/30/2012', 'next friday']) {
     await page.fill('div.EnTx input.Date', date);
     await submit();
     assert.equal(await msg(), 'please fill in valid date in mm/dd/yyyy format', date);

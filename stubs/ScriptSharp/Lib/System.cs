@@ -51,6 +51,9 @@ namespace System
 
         [InlineCode("parseFloat({0})")]
         public static extern double ParseDouble(string s);
+
+        [InlineCode("isNaN({0})")]
+        public static extern bool IsNaN(double d);
     }
 
     [ScriptName("Math")]
