@@ -208,8 +208,8 @@ textarea.Receipients.New {
         {
             // The dragged row's parent carries the client key; rows without one are ignored.
             string key = (string)ui.draggable.Parent().GetDataValue("key");
-            if (key != null) EmailList.Value(ParseEmList.ToColumn(EmailList.GetValue() + "," +
-                BelriniaClientData.ToEmailItem(AllClients.Clients[key]), ","));
+            if (key != null) EmailList.Value(ParseEmList.ToColumn(ParseEmList.Join(EmailList.GetValue(),
+                BelriniaClientData.ToEmailItem(AllClients.Clients[key])), ","));
         }
         void OnAddTransact(jQueryEvent e, object email)
         {
@@ -466,7 +466,7 @@ textarea.Receipients.New {
                     onDelete: {4}
                 }})", jRecipSearch, vert,
                     new Func<BelriniaClientData, string>(item => string.Format("<li>{0}</li>", item.name)),
-                    new Action <BelriniaClientData>(item => EmailList.Value(ParseEmList.ToColumn(EmailList.GetValue()+","+item.email,","))),
+                    new Action <BelriniaClientData>(item => EmailList.Value(ParseEmList.ToColumn(ParseEmList.Join(EmailList.GetValue(),item.email),","))),
                     new Action <BelriniaClientData>(item => EmailList.Value(ParseEmList.RemoveFromList(item.email, EmailList.GetValue())))
                 );
             }
