@@ -1,4 +1,4 @@
-// Job 1: the admin page, its five tabs, each tab's class created by name when it first opens.
+// The admin page, its five tabs, each tab's class created by name when it first opens.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { openAdmin } from './helpers/host.mjs';

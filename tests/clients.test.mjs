@@ -1,4 +1,4 @@
-// Job 7: the Clients tab driven as a user; group files and the client blob read back from the host.
+// The Clients tab driven as a user; group files and the client blob read back from the host.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync, writeFileSync } from 'node:fs';

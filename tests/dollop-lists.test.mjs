@@ -1,4 +1,4 @@
-// Jobs 3 and 4: the FunPlayLove and Homepage Slider tabs, one rich-text editor per li of a stored page's ol.
+// The FunPlayLove and Homepage Slider tabs, one rich-text editor per li of a stored page's ol.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync } from 'node:fs';

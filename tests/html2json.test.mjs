@@ -1,4 +1,4 @@
-// Job 10: WelteTix.Html2Json, called in the admin page through the compiled script.
+// WelteTix.Html2Json, called in the admin page through the compiled script.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { openAdmin } from './helpers/host.mjs';

@@ -1,4 +1,4 @@
-// Job 5: Newsletter in-place editing through the page, each change read back from the host's page store.
+// Newsletter in-place editing through the page, each change read back from the host's page store.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync } from 'node:fs';

@@ -1,4 +1,4 @@
-// Job 6: sending the newsletter from the Newsletter tab; the host writes each message to <data>/outbox/.
+// Sending the newsletter from the Newsletter tab; the host writes each message to <data>/outbox/.
 import { test, before, after, beforeEach } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync, readdirSync, rmSync, existsSync } from 'node:fs';

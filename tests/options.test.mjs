@@ -1,4 +1,4 @@
-// Job 2: the Options tab, its stored page edited in place and its own h2's inline editor.
+// The Options tab, its stored page edited in place and its own h2's inline editor.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync } from 'node:fs';

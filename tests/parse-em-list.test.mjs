@@ -1,4 +1,4 @@
-// Job 9: ParseEmList, called in the admin page through the compiled script.
+// ParseEmList, called in the admin page through the compiled script.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { openAdmin } from './helpers/host.mjs';

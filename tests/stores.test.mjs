@@ -1,4 +1,4 @@
-// Job 11: the client and transaction stores, driven through Await chains in the admin page.
+// The client and transaction stores, driven through Await chains in the admin page.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync } from 'node:fs';

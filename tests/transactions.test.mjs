@@ -1,4 +1,4 @@
-// Job 8: transactions entered and listed from a client's money cell; db/finances/transact.json read back.
+// Transactions entered and listed from a client's money cell; db/finances/transact.json read back.
 import { test, before, after } from 'node:test';
 import assert from 'node:assert/strict';
 import { readFileSync } from 'node:fs';
