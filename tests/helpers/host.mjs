@@ -46,7 +46,7 @@ export async function openPage(url) {
   const page = await browser.newPage();
   const errors = [];
   page.on('pageerror', (e) => errors.push(e.message));
-  // script errors only: the first commit's CSS names fonts and images on outside hosts, which do not load here
+  // script errors only: the plug-in's CSS names fonts and images on outside hosts, which do not load here
   page.on('console', (m) => { if (m.type() === 'error' && !m.text().startsWith('Failed to load resource')) errors.push(m.text()); });
   await page.goto(url);
   return { browser, page, errors };

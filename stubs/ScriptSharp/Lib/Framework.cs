@@ -1,5 +1,5 @@
 // Stand-in for Script#'s platform declarations: the extra members the author's framework (src/Nsb,
-// src/Awaiter, src/PnxDollops) calls, beside those of the first commit. Declarations only.
+// src/Awaiter, src/PnxDollops) calls, beside those of the plug-in's own files. Declarations only.
 using System;
 using System.Html;
 using System.Runtime.CompilerServices;
