@@ -174,32 +174,32 @@ namespace TelteTix
 			var L = new List<BelriniaClientData>();
 			switch(listName)
 			{
-				case "YesPlayLove":
+				case GroupNames.YesPlayLove:
 					foreach (var it in Clients)
 						if (it.Value.groups.YesPlayLove.member)
 							L.Add(it.Value);
 					break;
-				case "KidPlayLove":
+				case GroupNames.KidPlayLove:
 					foreach (var it in Clients)
 						if (it.Value.groups.KidPlayLove.member)
 							L.Add(it.Value);
 					break;
-				case "Test":
+				case GroupNames.Test:
 					foreach (var it in Clients)
 						if (it.Value.groups.Test.member)
 							L.Add(it.Value);
 					break;
-				case "Spare":
+				case GroupNames.Spare:
 					foreach (var it in Clients)
 						if (it.Value.groups.Spare.member)
 							L.Add(it.Value);
 					break;
-				case "ArtPlayLove":
+				case GroupNames.ArtPlayLove:
 					foreach (var it in Clients)
 						if (it.Value.groups.ArtPlayLove.member)
 							L.Add(it.Value);
 					break;
-				case "All":
+				case GroupNames.All:
 					foreach (var it in Clients)
 						L.Add(it.Value);
 					break;

@@ -91,8 +91,8 @@ table.PnxClientList td.Dim {
             Debug.Assert(Element != null, "PnxClientList not attached");
             // Binding on each refresh lets a RefreshClientList event redraw the table again; the
             // earlier binding is dropped first, so one event redraws the current list once.
-            jQuery.Document.Unbind("RefreshClientList");
-            DomElement.Bind("RefreshClientList", (jQueryEventHandler)(a => {
+            jQuery.Document.Unbind(Grass.RefreshClientListKey);
+            DomElement.Bind(Grass.RefreshClientListKey, (jQueryEventHandler)(a => {
                 RefreshList();
             }));
             Element.Empty();
@@ -170,21 +170,21 @@ table.PnxClientList td.Dim {
 		{
 			return e => {
 				DomElement.CancelEvent(e);
-				DomElement.Trigger("OnAddTransactEv", email);
+				DomElement.Trigger(Grass.OnAddTransactKey, email);
 			};
 		}
 
 		jQueryEventHandler AddShowFn(string email)
         {
 			return e => {
-              DomElement.Trigger("OnShowTransactEv", new List<object>(e, email));
+              DomElement.Trigger(Grass.OnShowTransactKey, new List<object>(e, email));
 			};
         }
 
         jQueryEventHandler RemShowFn(string email) 
         {
 			return e => {
-              DomElement.Trigger("OnHideTransactEv", new List<object>(e, email));
+              DomElement.Trigger(Grass.OnHideTransactKey, new List<object>(e, email));
 			};
 		}
       
@@ -195,7 +195,7 @@ table.PnxClientList td.Dim {
             var key = (string)ui.draggable.Parent().GetDataValue("key");
             Inform.Event(Script.Literal("arguments"), string.Format("key = {0}", key));
             if (key!=null)
-                	DomElement.Trigger("DeleteItemEv", key);
+                	DomElement.Trigger(Grass.DeleteItemKey, key);
         }
 
         void CloseTranPop(jQueryEvent e)
@@ -222,7 +222,7 @@ table.PnxClientList td.Dim {
                     {
                         List.Sort();
                         RefreshList();
-						DomElement.Trigger("SaveEmailListEv");
+						DomElement.Trigger(Grass.SaveEmailListKey);
 					}
                     // Saves only if records were modified, without waiting on the result.
                     Clients.SaveIfModAw(Await.AsyncAw);

@@ -140,7 +140,7 @@ textarea.Receipients.New {
         // ##########################################################################
         // public:
 
-        public bool IsAllTab { get{ return _tabName == "All"; }}
+        public bool IsAllTab { get{ return _tabName == GroupNames.All; }}
         /// <summary>
         /// Builds the form, wires the inner tabs and starts loading clients and transactions
         /// without waiting for them; list views wait in ActivateTab until both have loaded.
@@ -178,11 +178,11 @@ textarea.Receipients.New {
 
             // These document-level events come from the list views and popups, so any tab can
             // raise them by name.
-            DomElement.Bind("SaveEmailListEv", SaveList);
-            DomElement.Bind("DeleteItemEv", (e, arg) => { DeleteListItems((string)arg); });
-            DomElement.Bind("OnAddTransactEv", OnAddTransact);
-            DomElement.Bind("OnShowTransactEv", OnShowTransact);
-            DomElement.Bind("OnHideTransactEv", OnHideTransact);
+            DomElement.Bind(Grass.SaveEmailListKey, SaveList);
+            DomElement.Bind(Grass.DeleteItemKey, (e, arg) => { DeleteListItems((string)arg); });
+            DomElement.Bind(Grass.OnAddTransactKey, OnAddTransact);
+            DomElement.Bind(Grass.OnShowTransactKey, OnShowTransact);
+            DomElement.Bind(Grass.OnHideTransactKey, OnHideTransact);
 
             return this;
         }
@@ -370,7 +370,7 @@ textarea.Receipients.New {
         {
             // Group tabs use PnxGroupList, and both views are built from AllClients' list for the
             // tab.
-            if (IsAllTab) _clientList = new PnxClientList(_tab).Init(AllClients, AllClients.GroupList("All")).RefreshList();
+            if (IsAllTab) _clientList = new PnxClientList(_tab).Init(AllClients, AllClients.GroupList(GroupNames.All)).RefreshList();
             else _clientList = new BelriniaGroupList(_tab).Init(AllClients, AllClients.GroupList(_tabName)).RefreshList();
             UpdateListCount(_tab, _clientList.Count);
         }
