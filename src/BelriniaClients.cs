@@ -107,7 +107,7 @@ namespace TelteTix
 		public BelriniaFieldPair GetClientBool(String email, String field)
 		{
 			var pair = GetClientField(email, field);
-			pair.value = (bool)Type.GetField(pair.field, pair.name);
+			pair.value = Type.GetField(pair.field, pair.name);
 			return pair;
 		}
 		public BelriniaFieldPair GetClientField(String email, String field)

@@ -37,7 +37,7 @@ namespace TelteTix {
             }).AddAw(RetrieveBlobAw, PartitionKey, RowKey).AddDx((a) => {
                 // The whole list is replaced by what was loaded, then the email index is rebuilt
                 // to match.
-                Trans = (List<BelriniaTxData>)(object)a.Result;
+                Trans = (List<BelriniaTxData>)a.Result;
                 Loaded = true;
                 GenEmailIndex();
             }).Commit(awp);
@@ -55,8 +55,6 @@ namespace TelteTix {
         }
 
         public BelriniaTransact AddAw(Await awp, string email, string type, string category, string item, double amount, int date) {
-            BelriniaTransact cr = this;
-
             // Zero means now; the milliseconds from Date.Now.GetTime() are much larger than a
             // typical int.
             date = date == 0 ? Date.Now.GetTime() : date;
@@ -71,8 +69,8 @@ namespace TelteTix {
                 tx.category = category;
                 tx.item = item;
                 tx.amount = amount;
-                cr.Trans.Add(tx);
-                cr.GenEmailIndex();
+                Trans.Add(tx);
+                GenEmailIndex();
             }).AddAw(SaveAw).Commit(awp);
 
             return this;

@@ -92,9 +92,9 @@ table.PnxClientList td.Dim {
             // Binding on each refresh lets a RefreshClientList event redraw the table again; the
             // earlier binding is dropped first, so one event redraws the current list once.
             jQuery.Document.Unbind(Grass.RefreshClientListKey);
-            DomElement.Bind(Grass.RefreshClientListKey, (jQueryEventHandler)(a => {
+            DomElement.Bind(Grass.RefreshClientListKey, a => {
                 RefreshList();
-            }));
+            });
             Element.Empty();
             Table = jQuery.FromHtml(@"<table class='PnxClientList'/>")
                 .AppendTo(Element);
@@ -235,7 +235,7 @@ table.PnxClientList td.Dim {
             return e => {
                  // Shows the value returned by the toggle, so the cell always matches the stored
                  // state.
-                 CheckMark(jQuery.FromElement(e.Target), (bool)Clients.ToggleClientBool(key, field));
+                 CheckMark(jQuery.FromElement(e.Target), Clients.ToggleClientBool(key, field));
             };
         }
 

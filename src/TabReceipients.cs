@@ -213,7 +213,7 @@ textarea.Receipients.New {
         }
         void OnAddTransact(jQueryEvent e, object email)
         {
-            Inform.Event(Script.Literal("arguments"), string.Format("email={0}", (string)email));
+            Inform.Event(Script.Literal("arguments"), string.Format("email={0}", email));
             new EnterTransact(_transact, AllClients.Clients[(string)email]);
 
         }
