@@ -25,7 +25,7 @@ namespace TelteTix {
       new EditHtmlExAw( Await.AsyncAw, jQuery.FromElement( e.Target ), cfg => {
       // Return inserts a line instead of finishing the edit; a glass layer covers the page
       // meanwhile.
-      cfg.UseGlass = true; cfg.FinsihOnReturn = false;
+      cfg.UseGlass = true; cfg.FinishOnReturn = false;
       cfg.InlineStyle = new Dictionary( "background-color", "rgba(113, 167, 99, 0.13)" );
       } );
     }

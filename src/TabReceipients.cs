@@ -254,17 +254,17 @@ textarea.Receipients.New {
         }
         jQueryObject ReplaceSearch()
         {
-            var jrno = jQuery.FromHtml(@"<input id='RecipSearch' type='text'/>");
+            var search = jQuery.FromHtml(@"<input id='RecipSearch' type='text'/>");
             var prev = jQuery.Select("#RecipSearch", RecipTop);
             // Tokeninput puts its own ul before the input; it has to be removed too, or each
             // refill would leave a stale widget behind.
             if (prev.Length > 0)
             {
                 prev.Prev("ul").Remove();
-                prev.ReplaceWith(jrno);
+                prev.ReplaceWith(search);
             }
-            else jrno.PrependTo(RecipTop);
-            return jrno;
+            else search.PrependTo(RecipTop);
+            return search;
         }
         void UpdateListCount(jQueryObject tab, int cnt)
         {
@@ -368,7 +368,7 @@ textarea.Receipients.New {
         }
         void ShowListView()
         {
-            // Group tabs use PnxGroupList, and both views are built from AllClients' list for the
+            // Group tabs use BelriniaGroupList, and both views are built from AllClients' list for the
             // tab.
             if (IsAllTab) _clientList = new PnxClientList(_tab).Init(AllClients, AllClients.GroupList(GroupNames.All)).RefreshList();
             else _clientList = new BelriniaGroupList(_tab).Init(AllClients, AllClients.GroupList(_tabName)).RefreshList();

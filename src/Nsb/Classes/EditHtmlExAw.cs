@@ -6,7 +6,7 @@ using jQueryApi;
 namespace Nsb.Classes {
     /// <summary>
     /// Edits an element's HTML in place (the element itself becomes contenteditable). Return (when
-    /// FinsihOnReturn), a click on the glass or, without glass, leaving the element finishes; Escape
+    /// FinishOnReturn), a click on the glass or, without glass, leaving the element finishes; Escape
     /// cancels. Finishing ends awp's step.
     /// </summary>
     public class EditHtmlExAw {
@@ -28,7 +28,7 @@ div.NsbEditGlass {
         /// <summary>
         /// True: Return finishes; false: Return adds a line break.
         /// </summary>
-        public bool FinsihOnReturn = true;
+        public bool FinishOnReturn = true;
         /// <summary>
         /// Css applied to the element while it is edited.
         /// </summary>
@@ -91,7 +91,7 @@ div.NsbEditGlass {
             }
             else if (e.Which == 13) {
                 e.PreventDefault();
-                if (FinsihOnReturn)
+                if (FinishOnReturn)
                     Finish(true);
                 else
                     Script.Literal("document.execCommand('insertLineBreak')");

@@ -117,7 +117,7 @@ namespace Nsb.Classes {
                 .AddDl(aw => {
                     new EditHtmlExAw(aw, el, cfg => {
                         cfg.UseGlass = true;
-                        cfg.FinsihOnReturn = false;
+                        cfg.FinishOnReturn = false;
                         cfg.OnChange = (txt, ed) => { changed = true; };
                     });
                 })
